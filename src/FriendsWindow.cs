@@ -672,9 +672,9 @@ namespace SteamFriendsTab
       // Any state not listed here shows as online.
       return f.State switch
       {
-        EPersonaState.Offline or EPersonaState.Invisible => "<color=#8a8a8a>" + Texts.Get(S.Offline) + "</color>",
-        EPersonaState.Away or EPersonaState.Snooze => "<color=#5a9fb8>" + Texts.Get(S.Away) + "</color>",
-        EPersonaState.Busy => "<color=#5a9fb8>" + Texts.Get(S.Busy) + "</color>",
+        EPersonaState.k_EPersonaStateOffline or EPersonaState.k_EPersonaStateInvisible => "<color=#8a8a8a>" + Texts.Get(S.Offline) + "</color>",
+        EPersonaState.k_EPersonaStateAway or EPersonaState.k_EPersonaStateSnooze => "<color=#5a9fb8>" + Texts.Get(S.Away) + "</color>",
+        EPersonaState.k_EPersonaStateBusy => "<color=#5a9fb8>" + Texts.Get(S.Busy) + "</color>",
         _ => "<color=#6dcff6>" + Texts.Get(S.Online) + "</color>"
       };
     }

@@ -159,11 +159,11 @@ namespace SteamFriendsTab
             header.transform.SetAsFirstSibling();
             header.AddComponent<LayoutElement>().preferredHeight = 28f;
 
-            title = Text(header.transform, "title", titleFont, 18f, TextAlignmentOptions.Left, new Color(1f, 0.75f, 0.3f));
+            title = Text((RectTransform)header.transform, "title", titleFont, 18f, TextAlignmentOptions.Left, new Color(1f, 0.75f, 0.3f));
             // The title stops 70 short of the right edge, leaving room for the count.
             Stretch(title.rectTransform, new Vector2(4f, 0f), new Vector2(-70f, 0f));
 
-            count = Text(header.transform, "count", titleFont, 17f, TextAlignmentOptions.Right, new Color(1f, 0.92f, 0.78f));
+            count = Text((RectTransform)header.transform, "count", titleFont, 17f, TextAlignmentOptions.Right, new Color(1f, 0.92f, 0.78f));
             Stretch(count.rectTransform, new Vector2(0f, 0f), new Vector2(-4f, 0f));
         }
 
