@@ -34,7 +34,11 @@ namespace UnityEngine.Events
                 if (target == null) continue;
                 var m = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                 if (m == null) continue;
-                try { m.Invoke(target, m.GetParameters().Length == 0 ? null : args); }
+                // A persistent call's own argument is the parameter's default here.
+                var parameters = m.GetParameters();
+                var values = args != null && parameters.Length == args.Length ? args
+                    : Array.ConvertAll(parameters, p => p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null);
+                try { m.Invoke(target, values); }
                 catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
             }
         }

@@ -249,6 +249,11 @@ public class Game : MonoBehaviour
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Start() => Debug.Log("game: started in " + (ZNet.instance != null ? ZNet.instance.GetWorldName() : "?"));
+
+    private void Update()
+    {
+        if (Player.m_localPlayer == null && ZoneSystem.instance != null && ZoneSystem.instance.m_locationProgress >= 1f) Scenes.SpawnPlayer(this);
+    }
 }
 
 // The world's location generation, a tenth a frame on a server; done at once on a client.

@@ -28,7 +28,6 @@ public class Terminal : MonoBehaviour
     }
 
     public static readonly Dictionary<string, ConsoleCommand> commands = new Dictionary<string, ConsoleCommand>();
-    public static Action Host;
     private static bool initialized;
 
     // The host's commands, once.
@@ -37,7 +36,7 @@ public class Terminal : MonoBehaviour
     {
         if (initialized) return;
         initialized = true;
-        Host?.Invoke();
+        HostCommands.Register();
     }
 
     public void AddString(string text) => Console.WriteLine(text);
