@@ -20,3 +20,4 @@ while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
     console.TryRunCommand(line);
     Frame.Run(3);
 }
+Scenes.Quit();

@@ -1,11 +1,11 @@
 using SteamFriendsTab;
 using Xunit;
 
+[Collection("host")]
 public class TextsTests
 {
     static void Use(string language)
     {
-        if (Localization.instance == null) Localization.Initialize();
         Texts.Use(Localization.instance, language);
     }
 
