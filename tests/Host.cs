@@ -5,6 +5,7 @@ using BepInEx;
 using BepInEx.Bootstrap;
 using Steamworks;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [CollectionDefinition("host", DisableParallelization = true)]
@@ -44,4 +45,28 @@ public sealed class Host
     }
 
     public static SteamUserState Friend(string name) => SteamHost.Friend(name);
+
+    public static string Screen() => Do("screen", 0);
+
+    // Back at the main menu's character screen: out of any world, party lobby and popup.
+    public static void ToMenu()
+    {
+        ZSteamMatchmaking.instance.TakeJoin();
+        if (ZNet.instance != null) Do("menu");
+        while (UnifiedPopup.IsVisible()) UnifiedPopup.Pop();
+        HarmonyLib.Traverse.Create(FejdStartup.instance).Field("m_queuedJoinServer").SetValue(ServerJoinData.None);
+        if (SteamFriendsTab.Party.Real) SteamFriendsTab.Party.Leave();
+        FejdStartup.instance.OnStartGame();
+        Frame.Run(3);
+    }
+
+    // In a world of my own, started from the world screen, the player standing in it.
+    public static void ToWorld(bool open = true)
+    {
+        ToMenu();
+        FejdStartup.instance.OnCharacterStart();
+        FejdStartup.instance.m_openServerToggle.isOn = open;
+        FejdStartup.instance.OnWorldStart();
+        Frame.Run(40);
+    }
 }

@@ -45,7 +45,6 @@ namespace UnityEngine
                 if (c.destroyed) continue;
                 var cc = (Component)Activator.CreateInstance(c.GetType(), true);
                 cc.gameObject = go;
-                cc.name = c.name;
                 go.components.Add(cc);
                 map[c] = cc;
             }

@@ -19,7 +19,8 @@ namespace UnityEngine
         internal static readonly List<Object> live = new List<Object>();
         readonly int id = ++nextId;
         internal bool destroyed;
-        public string name { get; set; } = "";
+        string objectName = "";
+        public virtual string name { get => objectName; set => objectName = value ?? ""; }
         public HideFlags hideFlags { get; set; }
 
         public Object() { lock (live) live.Add(this); }
@@ -127,7 +128,6 @@ namespace UnityEngine
         void Attach(Component c)
         {
             c.gameObject = this;
-            c.name = name;
             components.Add(c);
         }
 
@@ -151,7 +151,7 @@ namespace UnityEngine
         void ReplaceTransform()
         {
             var old = transform;
-            var rect = new RectTransform { gameObject = this, name = name };
+            var rect = new RectTransform { gameObject = this };
             rect.CopyFrom(old);
             components[0] = rect;
             old.MarkDestroyed();
@@ -237,6 +237,8 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
+        // A component's name is its GameObject's.
+        public override string name { get => gameObject != null ? gameObject.name : base.name; set { if (gameObject != null) gameObject.name = value; else base.name = value; } }
         public string tag => gameObject.tag;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(Type t) => gameObject.GetComponent(t);
