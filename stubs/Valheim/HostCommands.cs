@@ -159,7 +159,9 @@ public static class HostCommands
         int space = rest.IndexOf(' ');
         var what = (space < 0 ? rest : rest.Substring(0, space)).ToLowerInvariant();
         var more = space < 0 ? "" : rest.Substring(space + 1).Trim();
-        var lobby = friend.Lobby.IsValid() ? friend.Lobby : SteamHost.Lobbies.Values.FirstOrDefault(l => l.Members.Contains(friend.Id))?.Id ?? CSteamID.Nil;
+        // The lobby we are both in (a party), else theirs, else one they are in.
+        var lobby = SteamHost.Lobbies.Values.LastOrDefault(l => l.Members.Contains(friend.Id) && l.Members.Contains(SteamHost.Me.Id))?.Id
+            ?? (friend.Lobby.IsValid() ? friend.Lobby : SteamHost.Lobbies.Values.FirstOrDefault(l => l.Members.Contains(friend.Id))?.Id ?? CSteamID.Nil);
         switch (what)
         {
             case "state": SteamHost.SetState(friend, SteamHost.ParseState(more)); break;
