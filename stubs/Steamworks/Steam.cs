@@ -347,7 +347,8 @@ namespace Steamworks
         public static void LeaveLobby(CSteamID id)
         {
             SteamHost.Leave(SteamHost.Me.Id, id);
-            if (SteamHost.Me.Lobby == id) SteamHost.Me.Lobby = CSteamID.Nil;
+            // My lobby is then another one I am still in (a party), if any.
+            if (!SteamHost.Me.Lobby.IsValid()) SteamHost.Me.Lobby = SteamHost.Lobbies.Values.LastOrDefault(l => l.Members.Contains(SteamHost.Me.Id))?.Id ?? CSteamID.Nil;
         }
 
         public static bool RequestLobbyData(CSteamID id)
