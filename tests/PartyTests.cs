@@ -180,6 +180,9 @@ public class PartyTests
             Assert.True(FejdStartup.instance.m_characterSelectScreen.activeSelf);
             Host.Do("steam Bjorn data sf_loading generating|30|Fjord");
             Assert.Contains("The host is starting the world: generating the world 30%", Screen);
+            Host.Do("steam Bjorn data sf_loading");
+            Assert.StartsWith("Party\nThe host cancelled the world start\n[OK]", Screen);
+            Host.Do("click OK");
             Host.Do("steam Bjorn say p:secret");
             Host.Do("steam Bjorn data sf_connect +connect_lobby " + into, 20);
             Assert.NotNull(ZNet.instance);
@@ -333,11 +336,12 @@ public class PartyTests
             Host.Do("click Decline");
             Host.Do("frames 10");
             Assert.False(UnifiedPopup.IsVisible());
-            Host.Do("steam Bjorn data sf_connect +connect_lobby 6");
+            Host.Do("steam Bjorn data sf_connect +connect_lobby " + Host.Friend("Astrid").Lobby);
             Assert.StartsWith("Invitation\nBjorn: the world is ready. Join now?", Screen);
             Host.Do("click Decline");
-            Assert.False(Party.Joining);
-            Assert.Contains("[Join the host]", Screen);
+            Assert.False(UnifiedPopup.IsVisible());
+            Host.Do("click Join the host", 20);
+            Assert.NotNull(ZNet.instance);
         }
         finally { Plugin.AutoJoin.Value = true; Clean("Bjorn"); }
     }
