@@ -265,7 +265,9 @@ namespace Steamworks
 
         public static bool SetRichPresence(string key, string value)
         {
+            SteamHost.Me.Presence.TryGetValue(key, out var was);
             if (string.IsNullOrEmpty(value)) SteamHost.Me.Presence.Remove(key); else SteamHost.Me.Presence[key] = value;
+            if ((was ?? "") != (value ?? "")) Console.WriteLine($"[Steam] my presence: {key} = {value}");
             return true;
         }
 
@@ -286,7 +288,11 @@ namespace Steamworks
             return true;
         }
 
-        public static void SetPlayedWith(CSteamID id) => SteamHost.PlayedWith.Add(id);
+        public static void SetPlayedWith(CSteamID id)
+        {
+            SteamHost.PlayedWith.Add(id);
+            Console.WriteLine("[Steam] played with " + GetFriendPersonaName(id));
+        }
 
         public static bool SetListenForFriendsMessages(bool listen)
         {

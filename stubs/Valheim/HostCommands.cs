@@ -104,6 +104,7 @@ public static class HostCommands
                 var tip = go.GetComponent<UITooltip>()?.m_text;
                 lines.Add("[" + Plain(label?.text ?? go.name) + "]" + (button.IsInteractable() ? "" : " (off)") + (string.IsNullOrEmpty(tip) ? "" : $" (tip: {Plain(tip)})"));
             }
+            if (go.GetComponent<Valheim.UI.SessionPlayerListEntry>() is { GamerPic: Image pic } && pic.sprite != null) lines.Add("picture: " + pic.sprite.name);
             foreach (var text in go.GetComponents<TMP_Text>())
                 if (text.enabled && !used.Contains(text) && Plain(text.text).Length > 0) lines.Add(Plain(text.text).Replace("\n", "\n  "));
         }
