@@ -141,7 +141,9 @@ namespace UnityEngine
             get
             {
                 var f = this * Vector3.forward;
-                return new Vector3((float)(-Math.Asin(Mathf.Clamp(f.y, -1, 1)) * Mathf.Rad2Deg), (float)(Math.Atan2(f.x, f.z) * Mathf.Rad2Deg), 0);
+                var r = this * Vector3.right;
+                var u = this * Vector3.up;
+                return new Vector3((float)(-Math.Asin(Mathf.Clamp(f.y, -1, 1)) * Mathf.Rad2Deg), (float)(Math.Atan2(f.x, f.z) * Mathf.Rad2Deg), (float)(Math.Atan2(r.y, u.y) * Mathf.Rad2Deg));
             }
         }
         public override bool Equals(object o) => o is Quaternion q && q == this;
