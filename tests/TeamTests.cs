@@ -313,4 +313,27 @@ public class TeamTests
         }
         finally { Object.DestroyImmediate(window.gameObject); }
     }
+
+    [Fact]
+    public void WhileAPluginFieldIsTypedInAndAQuarterSecondAfterThePadsPressIsNotTaken()
+    {
+        int tab = Plugin.LastTab.Value;
+        Host.ToWorld();
+        try
+        {
+            Host.Do("players");
+            Host.Do("click Steam friends");
+            var list = Object.FindObjectOfType<Valheim.UI.SessionPlayerList>();
+            Host.Do("type Search = a");
+            Host.Do("key JoystickButton1");
+            Assert.True(list != null);
+            MenuUi.Fields.Single(f => f.isFocused).DeactivateInputField();
+            Host.Do("key JoystickButton1");
+            Assert.True(list != null);
+            Host.Do("wait 0.25");
+            Host.Do("key JoystickButton1");
+            Assert.True(list == null);
+        }
+        finally { Plugin.LastTab.Value = tab; Host.ToMenu(); }
+    }
 }

@@ -125,6 +125,8 @@ public static class HostCommands
             .FirstOrDefault();
         if (found.go == null) return "nothing to click: " + text;
         if (!found.control.IsInteractable()) return "not clickable now: " + found.label;
+        // The click takes the focus from any field being typed in.
+        foreach (var field in Resources.FindObjectsOfTypeAll<TMP_InputField>()) field.DeactivateInputField();
         if (found.control is Button b) b.OnPointerClick(null);
         else if (found.control is Toggle t) t.isOn = !t.isOn;
         return "clicked: " + (found.label.Length > 0 ? found.label : found.go.name);

@@ -154,6 +154,9 @@ public class UIGamePad : MonoBehaviour
     // The pad's button pressed this frame.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool ButtonPressed() => ZInput.GetKeyDown(m_zinputKey, true);
+
+    // A press of the pad's button clicks the button it sits on.
+    private void Update() { if (ButtonPressed()) GetComponent<Button>()?.OnPointerClick(null); }
 }
 
 public static class ZInput

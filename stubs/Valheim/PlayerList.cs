@@ -36,6 +36,9 @@ namespace Valheim.UI
         private TextMeshProUGUI _headerText;
         public bool LoadHistoricalList { get; set; }
 
+        // Back closes the list.
+        public void OnBack() => Destroy(gameObject);
+
         // My own card, then a card a player in the world.
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void Start()
