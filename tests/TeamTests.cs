@@ -94,6 +94,7 @@ public class TeamTests
             Assert.Equal(1, bar.Find("you").GetSiblingIndex());
             Assert.True(bar.Find("you/host").gameObject.activeSelf);
             Assert.False(Row("/host").gameObject.activeSelf);
+            Assert.NotNull(Friends.Avatar(astrid.Id));
             Assert.Equal(Friends.Avatar(astrid.Id), Row("/frame/portrait").GetComponent<Image>().sprite);
         }
         finally { Out(astrid); }
