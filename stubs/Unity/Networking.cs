@@ -15,7 +15,8 @@ namespace UnityEngine.Networking
     public sealed class UnityWebRequestAsyncOperation : AsyncOperation
     {
         internal Task task;
-        public override bool isDone { get => task.IsCompleted; internal set { } }
+        // A frame that waits on a request lasts its step in real time, as a frame of the game does.
+        public override bool isDone { get => task.Wait(TimeSpan.FromSeconds(Frame.Step)); internal set { } }
     }
 
     public sealed class UnityWebRequest : IDisposable
