@@ -688,7 +688,7 @@ namespace SteamFriendsTab
         "<noparse>" + text.Replace("</noparse>", "") + "</noparse>";
 
     /// <summary>
-    /// Shows invite, join and write only while they can be used.
+    /// Shows invite and write only while they can be used, and join also when it can't, with the reason.
     /// </summary>
     void Buttons(Row row)
     {
@@ -720,7 +720,8 @@ namespace SteamFriendsTab
         var state = Invites.CanJoin(f, out var reason);
         // An offline friend never gets the wait button, even while a world load is marked active.
         var waiting = f.Loading.Active && !f.Offline;
-        row.Join.gameObject.SetActive(waiting || state == Invites.JoinState.Enabled);
+        row.Join.gameObject.SetActive(waiting || state != Invites.JoinState.Hidden);
+        row.Join.interactable = waiting || state == Invites.JoinState.Enabled;
         if (row.JoinLabel != null)
           row.JoinLabel.text = waiting ? Texts.Get(WorldWait.Is(f) ? S.StopWaiting : S.Wait) : Texts.Get(S.Join);
         // The reason joining is not possible becomes the tooltip. It is empty while waiting.
