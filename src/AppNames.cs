@@ -28,8 +28,8 @@ namespace SteamFriendsTab
         // The store's name for a game, or null until it has arrived.
         internal static string Get(uint app)
         {
-            // Id 0 returns null without loading the cache or queuing a lookup.
-            if(app == 0u)
+            // Id 0, or GameNames off, returns null without loading the cache or queuing a lookup.
+            if(app == 0u || !Plugin.GameNames.Value)
                 return null;
             Load();
             string name;
