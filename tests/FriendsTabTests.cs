@@ -146,7 +146,7 @@ public class FriendsTabTests
     {
         try
         {
-            Host.Do("steam Bjorn presence connect +connect 10.0.0.5:2456");
+            Host.Do("steam Bjorn presence connect +connect 127.0.0.1:2456");
             var screen = OpenTab(open: false);
             Assert.Contains("[Ulf]\nOnline\n[Join] (off) (tip: Your friend is not in a game right now)", screen);
             Assert.Contains("[Join] (off) (tip: Your friend is playing another game)", screen);
@@ -249,7 +249,7 @@ public class FriendsTabTests
             Assert.Equal(Invites.JoinState.Disabled, Can(f, out why));
             Assert.Equal(Texts.Get(S.JoinClosed), why);
         }
-        f.ConnectShared = "+connect 10.0.0.5:2456";
+        f.ConnectShared = "+connect 127.0.0.1:2456";
         Assert.Equal(Invites.JoinState.Enabled, Can(f, out why));
         Assert.Null(why);
         f.Lobby = new CSteamID(AstridsLobby);
@@ -310,10 +310,10 @@ public class FriendsTabTests
             JoinWorld(() => ZSteamMatchmaking.instance.QueueLobbyJoin(new CSteamID(AstridsLobby)));
             Expect(null, "+connect_lobby " + AstridsLobby);
             Assert.True(Invites.Invite(bjorn));
-            JoinWorld(() => ZSteamMatchmaking.instance.QueueServerJoin("10.0.0.5:2456"));
-            Expect(null, "+connect 10.0.0.5:2456");
+            JoinWorld(() => ZSteamMatchmaking.instance.QueueServerJoin("127.0.0.1:2456"));
+            Expect(null, "+connect 127.0.0.1:2456");
             Assert.True(Invites.Invite(bjorn));
-            Assert.Equal(new[] { (bjorn.Id, "+connect_lobby " + AstridsLobby), (bjorn.Id, "+connect 10.0.0.5:2456") }, SteamHost.Invites.Skip(invites));
+            Assert.Equal(new[] { (bjorn.Id, "+connect_lobby " + AstridsLobby), (bjorn.Id, "+connect 127.0.0.1:2456") }, SteamHost.Invites.Skip(invites));
             JoinWorld(() => ZSteamMatchmaking.instance.QueueLobbyJoin(far.Id));
             Expect("host", null);
         }
