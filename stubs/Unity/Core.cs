@@ -9,9 +9,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
     public enum FindObjectsSortMode { None, InstanceID }
-    public enum FindObjectsInactive { Exclude, Include }
 
     public class Object
     {
@@ -21,7 +19,6 @@ namespace UnityEngine
         internal bool destroyed;
         string objectName = "";
         public virtual string name { get => objectName; set => objectName = value ?? ""; }
-        public HideFlags hideFlags { get; set; }
 
         public Object() { lock (live) live.Add(this); }
 
@@ -141,8 +138,6 @@ namespace UnityEngine
             }
             var c = (Component)Activator.CreateInstance(type, true);
             Attach(c);
-            foreach (var required in type.GetCustomAttributes<RequireComponent>(true))
-                if (GetComponent(required.type) == null) AddComponent(required.type);
             if (activeInHierarchy) c.Wake();
             return c;
         }
@@ -222,16 +217,6 @@ namespace UnityEngine
 
         public static GameObject Find(string name) => Resources.FindObjectsOfTypeAll<GameObject>().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
     }
-
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class RequireComponent : Attribute
-    {
-        public readonly Type type;
-        public RequireComponent(Type type) { this.type = type; }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeField : Attribute { }
 
     public class Component : Object
     {
@@ -328,20 +313,11 @@ namespace UnityEngine
         }
 
         public Coroutine StartCoroutine(IEnumerator routine) => Frame.Start(this, routine);
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopAllCoroutines() => Frame.StopAll(this);
-        public void Invoke(string method, float delay) => StartCoroutine(Later(method, delay));
-        IEnumerator Later(string method, float delay)
-        {
-            yield return new WaitForSeconds(delay);
-            Message(method);
-        }
     }
 
     public static class Debug
     {
         public static void Log(object o) => Console.WriteLine(o);
-        public static void LogWarning(object o) => Console.WriteLine("Warning: " + o);
         public static void LogError(object o) => Console.WriteLine("Error: " + o);
         public static void LogException(Exception e) => Console.WriteLine("Exception: " + e);
     }
@@ -351,7 +327,6 @@ namespace UnityEngine
         public static float time, unscaledTime, realtimeSinceStartup;
         public static float deltaTime = Frame.Step, unscaledDeltaTime = Frame.Step;
         public static float timeScale = 1f;
-        public static int frameCount;
     }
 
     public class YieldInstruction { }
@@ -362,17 +337,11 @@ namespace UnityEngine
         internal Func<bool> wait;
         internal bool done;
     }
-    public class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float seconds;
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
     public class WaitForSecondsRealtime : YieldInstruction
     {
         internal readonly float seconds;
         public WaitForSecondsRealtime(float seconds) { this.seconds = seconds; }
     }
-    public class WaitForEndOfFrame : YieldInstruction { }
     public class AsyncOperation : YieldInstruction
     {
         public virtual bool isDone { get; internal set; }
@@ -401,7 +370,6 @@ namespace UnityEngine
 
         static void Once()
         {
-            Time.frameCount++;
             Time.unscaledTime += Step; Time.time += Step * Time.timeScale; Time.realtimeSinceStartup += Step;
             down.Clear(); down.UnionWith(Pressed); Pressed.Clear();
             behaviours.RemoveAll(b => b.destroyed);
@@ -435,11 +403,6 @@ namespace UnityEngine
             return c;
         }
 
-        internal static void StopAll(MonoBehaviour owner)
-        {
-            foreach (var c in coroutines) if (c.owner == (object)owner) c.done = true;
-        }
-
         static void Advance(Coroutine c)
         {
             if (c.done) return;
@@ -457,7 +420,6 @@ namespace UnityEngine
                 {
                     case IEnumerator nested: c.stack.Push(nested); continue;
                     case WaitForSecondsRealtime w: { float until = Time.realtimeSinceStartup + w.seconds; c.wait = () => Time.realtimeSinceStartup >= until; return; }
-                    case WaitForSeconds w: { float until = Time.time + w.seconds; c.wait = () => Time.time >= until; return; }
                     case AsyncOperation op: c.wait = () => op.isDone; return;
                     case Coroutine other: c.wait = () => other.done; return;
                     default: return;

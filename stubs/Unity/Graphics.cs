@@ -8,7 +8,6 @@ namespace UnityEngine
 {
     public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
     public enum TextureWrapMode { Repeat, Clamp }
-    public enum FilterMode { Point, Bilinear, Trilinear }
     public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
     public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
     public enum SpriteMeshType { FullRect, Tight }
@@ -18,7 +17,6 @@ namespace UnityEngine
         public virtual int width { get; protected set; }
         public virtual int height { get; protected set; }
         public TextureWrapMode wrapMode { get; set; }
-        public FilterMode filterMode { get; set; }
         // The colour of each pixel, rows bottom-up.
         internal Color[] pixels = new Color[0];
     }
@@ -44,8 +42,6 @@ namespace UnityEngine
 
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { if (makeNoLongerReadable) isReadable = false; }
         public Color GetPixel(int x, int y) => pixels[y * width + x];
-        public void SetPixel(int x, int y, Color c) => pixels[y * width + x] = c;
-        public Color[] GetPixels() => (Color[])pixels.Clone();
 
         // Copies from the active render texture.
         public void ReadPixels(Rect source, int destX, int destY)
@@ -107,7 +103,6 @@ namespace UnityEngine
     public sealed class Animator : Behaviour
     {
         public AnimatorUpdateMode updateMode;
-        public float speed = 1f;
         public readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         public readonly List<string> triggers = new List<string>();
         public void SetBool(string name, bool value) => bools[name] = value;
@@ -141,8 +136,6 @@ namespace UnityEngine
     }
 
     public sealed class Rigidbody : Component { }
-    public class Collider : Component { }
-    public class Renderer : Component { public bool enabled = true; }
 
     public struct RaycastHit
     {

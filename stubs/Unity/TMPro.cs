@@ -11,7 +11,6 @@ namespace TMPro
     public enum TextAlignmentOptions { TopLeft, Top, TopRight, Left, Center, Right, MidlineLeft, Midline, MidlineRight, BottomLeft, Bottom, BottomRight }
     public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate }
     public enum TextWrappingModes { NoWrap, Normal, PreserveWhitespace, PreserveWhitespaceNoWrap }
-    [System.Flags] public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4 }
 
     public class TMP_FontAsset : Object { }
 
@@ -22,12 +21,10 @@ namespace TMPro
         public Material fontSharedMaterial;
         public float fontSize = 36, fontSizeMin = 18, fontSizeMax = 72;
         public bool enableAutoSizing, richText = true;
-        public FontStyles fontStyle;
         public TextAlignmentOptions alignment;
         public TextOverflowModes overflowMode;
         public TextWrappingModes textWrappingMode = TextWrappingModes.Normal;
         public Vector4 margin;
-        public float characterSpacing, lineSpacing;
         public float alpha { get => color.a; set => color = new Color(color.r, color.g, color.b, value); }
 
         // Half the font size a character, one line height a line.
@@ -39,7 +36,6 @@ namespace TMPro
         }
         public float preferredWidth => GetPreferredValues().x;
         public float preferredHeight => GetPreferredValues().y;
-        public void ForceMeshUpdate() { }
     }
 
     public class TextMeshProUGUI : TMP_Text { }
@@ -48,20 +44,16 @@ namespace TMPro
     public class TMP_InputField : Selectable
     {
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
-        public enum ContentType { Standard, Password }
         public class OnChangeEvent : UnityEvent<string> { }
         public class SubmitEvent : UnityEvent<string> { }
-        public class SelectionEvent : UnityEvent<string> { }
 
         string value = "";
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public SubmitEvent onSubmit = new SubmitEvent(), onEndEdit = new SubmitEvent();
-        public SelectionEvent onSelect = new SelectionEvent(), onDeselect = new SelectionEvent();
+        public SubmitEvent onSubmit = new SubmitEvent();
         public Graphic placeholder;
         public TMP_Text textComponent;
         public RectTransform textViewport;
         public LineType lineType;
-        public ContentType contentType;
         public int characterLimit;
         public bool isFocused { get; private set; }
 
@@ -78,7 +70,6 @@ namespace TMPro
                 onValueChanged.Invoke(v);
             }
         }
-        public void SetTextWithoutNotify(string v) { value = v ?? ""; if (textComponent != null) textComponent.text = value; }
 
         public override void Select() { base.Select(); ActivateInputField(); }
         public void ActivateInputField()
@@ -86,14 +77,10 @@ namespace TMPro
             // Focus moves from any other field to this one.
             foreach (var other in Resources.FindObjectsOfTypeAll<TMP_InputField>()) if (other != this) other.DeactivateInputField();
             isFocused = true;
-            onSelect.Invoke(value);
         }
         public void DeactivateInputField()
         {
-            if (!isFocused) return;
             isFocused = false;
-            onDeselect.Invoke(value);
-            onEndEdit.Invoke(value);
         }
         // What the host's typing does: the text, then Enter.
         public void Submit() => onSubmit.Invoke(value);

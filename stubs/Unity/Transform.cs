@@ -7,8 +7,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
-
     public class Transform : Component, IEnumerable
     {
         internal Transform parentTransform;
@@ -24,7 +22,6 @@ namespace UnityEngine
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
 
         public Transform parent { get => parentTransform; set => SetParent(value, true); }
-        public Transform root => parent == null ? this : parent.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
@@ -86,7 +83,6 @@ namespace UnityEngine
             var s = lossyScale;
             return new Vector3(Div(d.x, s.x), Div(d.y, s.y), Div(d.z, s.z));
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
 
         public void LookAt(Transform target) => LookAt(target.position);
         public void LookAt(Vector3 target)
@@ -94,7 +90,6 @@ namespace UnityEngine
             var d = target - position;
             if (d.sqrMagnitude > 1e-10f) rotation = Quaternion.LookRotation(d);
         }
-        public void Rotate(float x, float y, float z) => localRotation = localRotation * Quaternion.Euler(x, y, z);
 
         // "a/b" looks down the path; inactive children are found too.
         public Transform Find(string path)
@@ -127,9 +122,6 @@ namespace UnityEngine
 
     public class RectTransform : Transform
     {
-        public enum Axis { Horizontal, Vertical }
-        public enum Edge { Left, Right, Top, Bottom }
-
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f), anchorMax = new Vector2(0.5f, 0.5f), pivot = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta = new Vector2(100, 100), anchoredPosition;
         internal float z;
@@ -187,13 +179,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            var parentSize = ParentRect.size;
-            if (axis == Axis.Horizontal) sizeDelta.x = size - parentSize.x * (anchorMax.x - anchorMin.x);
-            else sizeDelta.y = size - parentSize.y * (anchorMax.y - anchorMin.y);
-        }
-
         public void GetWorldCorners(Vector3[] corners)
         {
             var r = rect;
@@ -203,6 +188,5 @@ namespace UnityEngine
             corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
         }
 
-        public void ForceUpdateRectTransforms() { }
     }
 }

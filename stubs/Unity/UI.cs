@@ -7,15 +7,10 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode;
-        public int sortingOrder;
-        public bool overrideSorting;
-        public float scaleFactor = 1f;
         public Canvas rootCanvas
         {
             get
@@ -31,24 +26,19 @@ namespace UnityEngine
     public sealed class CanvasGroup : Behaviour
     {
         public float alpha = 1f;
-        public bool interactable = true, blocksRaycasts = true, ignoreParentGroups;
+        public bool interactable = true, blocksRaycasts = true;
     }
 }
 
 namespace UnityEngine.EventSystems
 {
     public class UIBehaviour : MonoBehaviour { }
-    public class BaseEventData { }
-    public class PointerEventData : BaseEventData
+    public class PointerEventData
     {
-        public Vector2 scrollDelta, position;
-        public GameObject pointerEnter;
+        public Vector2 scrollDelta;
     }
-    public interface IEventSystemHandler { }
-    public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+    public interface IScrollHandler { void OnScroll(PointerEventData eventData); }
+    public interface IPointerClickHandler { void OnPointerClick(PointerEventData eventData); }
 
     public class EventSystem : UIBehaviour
     {
@@ -68,28 +58,14 @@ namespace UnityEngine.UI
         public RectTransform rectTransform => (RectTransform)transform;
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-        public bool maskable = true;
-    }
+    public abstract class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-        public Sprite sprite, overrideSprite;
+        public Sprite sprite;
         public Type type;
         public bool preserveAspect;
-        public float fillAmount = 1f;
-        public FillMethod fillMethod;
-        public int fillOrigin;
-        public float pixelsPerUnitMultiplier = 1f;
-    }
-
-    public class RawImage : MaskableGraphic
-    {
-        public Texture texture;
-        public Rect uvRect = new Rect(0, 0, 1, 1);
     }
 
     public class Shadow : UIBehaviour
@@ -99,19 +75,12 @@ namespace UnityEngine.UI
     }
     public class Outline : Shadow { }
 
-    public class Mask : UIBehaviour { public bool showMaskGraphic = true; }
     public class RectMask2D : UIBehaviour { }
 
     public struct Navigation
     {
         public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
         public Mode mode;
-    }
-
-    public struct ColorBlock
-    {
-        public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
-        public float colorMultiplier, fadeDuration;
     }
 
     public class Selectable : UIBehaviour
@@ -121,9 +90,7 @@ namespace UnityEngine.UI
         public Graphic targetGraphic;
         public Transition transition = Transition.ColorTint;
         public Navigation navigation = new Navigation { mode = Navigation.Mode.Automatic };
-        public ColorBlock colors;
-        public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
-        public bool IsInteractable() => interactable && GetComponentsInParent().All(g => g.interactable || g.ignoreParentGroups);
+        public bool IsInteractable() => interactable && GetComponentsInParent().All(g => g.interactable);
         CanvasGroup[] GetComponentsInParent()
         {
             var groups = new System.Collections.Generic.List<CanvasGroup>();
@@ -145,7 +112,6 @@ namespace UnityEngine.UI
         public class ToggleEvent : UnityEvent<bool> { }
         public ToggleEvent onValueChanged = new ToggleEvent();
         public Graphic graphic;
-        public ToggleGroup group;
         bool on;
         public bool isOn
         {
@@ -160,35 +126,16 @@ namespace UnityEngine.UI
         public void SetIsOnWithoutNotify(bool value) => on = value;
     }
 
-    public class ToggleGroup : UIBehaviour { public bool allowSwitchOff; }
-
-    public class Scrollbar : Selectable
-    {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
-        public Direction direction;
-        public float value, size = 1f;
-        public RectTransform handleRect;
-    }
-
-    public class Slider : Selectable
-    {
-        public float value, minValue, maxValue = 1f;
-        public RectTransform fillRect, handleRect;
-    }
+    public class Scrollbar : Selectable { }
 
     public class ScrollRect : UIBehaviour, IScrollHandler
     {
         public enum MovementType { Unrestricted, Elastic, Clamped }
-        public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
         public RectTransform content, viewport;
-        public bool horizontal = true, vertical = true, inertia = true;
+        public bool horizontal = true, vertical = true;
         public MovementType movementType = MovementType.Elastic;
         public float scrollSensitivity = 1f;
-        public Scrollbar horizontalScrollbar, verticalScrollbar;
-        public ScrollbarVisibility verticalScrollbarVisibility;
-        public Vector2 velocity;
-        public float verticalNormalizedPosition = 1f, horizontalNormalizedPosition;
-        public Vector2 normalizedPosition { get => new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); set { horizontalNormalizedPosition = value.x; verticalNormalizedPosition = value.y; } }
+        public Scrollbar verticalScrollbar;
         public void OnScroll(PointerEventData data) { }
     }
 
@@ -215,7 +162,7 @@ namespace UnityEngine.UI
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing;
-        public bool childForceExpandWidth = true, childForceExpandHeight = true, childControlWidth, childControlHeight, childScaleWidth, childScaleHeight, reverseArrangement;
+        public bool childForceExpandWidth = true, childForceExpandHeight = true, childControlWidth, childControlHeight;
     }
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
@@ -238,14 +185,7 @@ namespace UnityEngine.UI
     {
         public bool ignoreLayout;
         public float minWidth = -1, minHeight = -1, preferredWidth = -1, preferredHeight = -1, flexibleWidth = -1, flexibleHeight = -1;
-        public int layoutPriority = 1;
         float ILayoutElement.preferredHeight => preferredHeight;
-    }
-
-    public static class LayoutRebuilder
-    {
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
     }
 
     public static class LayoutUtility
