@@ -11,7 +11,7 @@ namespace UnityEngine
 {
     internal static class Cloner
     {
-        static readonly HashSet<string> own = new HashSet<string> { "parentTransform", "children", "awake", "running", "started", "destroyed", "id" };
+        static readonly HashSet<string> own = new HashSet<string> { "parentTransform", "children", "awake", "running", "started" };
 
         internal static GameObject Clone(GameObject original, Transform parent, bool worldPositionStays)
         {
@@ -59,7 +59,7 @@ namespace UnityEngine
             return go;
         }
 
-        internal static void CopyFields(object from, object to, Dictionary<object, object> map)
+        static void CopyFields(object from, object to, Dictionary<object, object> map)
         {
             for (var t = from.GetType(); t != null && t != typeof(Object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -71,7 +71,7 @@ namespace UnityEngine
 
         static object Map(object value, Dictionary<object, object> map)
         {
-            if (value == null || map == null) return value;
+            if (value == null) return value;
             if (value is Object o) return map.TryGetValue(o, out var m) ? m : value;
             if (value is UnityEventBase e) return e.CopyPersistent(x => x != null && map.TryGetValue(x, out var y) ? (Object)y : x);
             if (value is Array a && typeof(Object).IsAssignableFrom(a.GetType().GetElementType()))

@@ -63,8 +63,6 @@ namespace UnityEngine
 
         public static void DontDestroyOnLoad(Object o) { }
 
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             var copy = Instantiate(original, null, false);
@@ -76,16 +74,9 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
             if (original is GameObject go) return (T)(Object)Cloner.Clone(go, parent, worldPositionStays);
-            if (original is Component c)
-            {
-                var copy = Cloner.Clone(c.gameObject, parent, worldPositionStays);
-                int index = c.gameObject.components.IndexOf(c);
-                return (T)(Object)copy.components[index];
-            }
-            var plain = (T)Activator.CreateInstance(original.GetType(), true);
-            Cloner.CopyFields(original, plain, null);
-            plain.name = original.name + "(Clone)";
-            return plain;
+            var c = (Component)(Object)original;
+            var copy = Cloner.Clone(c.gameObject, parent, worldPositionStays);
+            return (T)(Object)copy.components[c.gameObject.components.IndexOf(c)];
         }
 
         public static T[] FindObjectsByType<T>(FindObjectsSortMode mode) where T : Object => Resources.FindObjectsOfTypeAll<T>()

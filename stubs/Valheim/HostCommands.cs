@@ -158,10 +158,12 @@ public static class HostCommands
         var friend = SteamHost.Friends.Where(f => args.StartsWith(f.Name + " ", StringComparison.OrdinalIgnoreCase)).OrderByDescending(f => f.Name.Length).FirstOrDefault()
             ?? (words.Count > 0 ? SteamHost.Friend(words[0]) : null);
         if (friend == null) return "no such friend";
-        var rest = args.Substring(args.StartsWith(friend.Name + " ", StringComparison.OrdinalIgnoreCase) ? friend.Name.Length : words[0].Length).Trim();
-        int space = rest.IndexOf(' ');
-        var what = (space < 0 ? rest : rest.Substring(0, space)).ToLowerInvariant();
-        var more = space < 0 ? "" : rest.Substring(space + 1).Trim();
+        // A line's first word and the rest.
+        (string head, string tail) Cut(string line) { int space = line.IndexOf(' '); return space < 0 ? (line, "") : (line.Substring(0, space), line.Substring(space + 1)); }
+        var (what, more) = Cut(args.Substring(args.StartsWith(friend.Name + " ", StringComparison.OrdinalIgnoreCase) ? friend.Name.Length : words[0].Length).Trim());
+        what = what.ToLowerInvariant();
+        more = more.Trim();
+        var (key, value) = Cut(more);
         // The lobby we are both in (a party), else theirs, else one they are in.
         var lobby = SteamHost.Lobbies.Values.LastOrDefault(l => l.Members.Contains(friend.Id) && l.Members.Contains(SteamHost.Me.Id))?.Id
             ?? (friend.Lobby.IsValid() ? friend.Lobby : SteamHost.Lobbies.Values.FirstOrDefault(l => l.Members.Contains(friend.Id))?.Id ?? CSteamID.Nil);
@@ -174,10 +176,7 @@ public static class HostCommands
                 var made = SteamHost.OwnLobby(friend, pairs);
                 SteamHost.SetGame(friend, SteamManager.APP_ID, made.Id);
                 return $"{friend.Name}'s lobby {made.Id}";
-            case "presence":
-                int sp = more.IndexOf(' ');
-                SteamHost.SetPresence(friend, sp < 0 ? more : more.Substring(0, sp), sp < 0 ? "" : more.Substring(sp + 1));
-                break;
+            case "presence": SteamHost.SetPresence(friend, key, value); break;
             case "message": SteamHost.Message(friend, more); break;
             case "party":
                 var party = SteamHost.OwnLobby(friend, ("sf_party", "1"), ("sf_version", "0.12.1"), ("sf_team", "1"));
@@ -191,14 +190,8 @@ public static class HostCommands
                 if (!SteamHost.Me.Lobby.IsValid() || !SteamHost.Enter(friend, SteamHost.Me.Lobby)) return "no lobby of mine to join";
                 break;
             case "leave": if (lobby.IsValid()) SteamHost.Leave(friend.Id, lobby); break;
-            case "member":
-                int ms = more.IndexOf(' ');
-                SteamHost.SetMemberData(friend, lobby, ms < 0 ? more : more.Substring(0, ms), ms < 0 ? "" : more.Substring(ms + 1));
-                break;
-            case "data":
-                int ds = more.IndexOf(' ');
-                SteamHost.SetLobbyData(friend.Id, lobby, ds < 0 ? more : more.Substring(0, ds), ds < 0 ? "" : more.Substring(ds + 1));
-                break;
+            case "member": SteamHost.SetMemberData(friend, lobby, key, value); break;
+            case "data": SteamHost.SetLobbyData(friend.Id, lobby, key, value); break;
             case "say": SteamHost.Say(friend.Id, lobby, System.Text.Encoding.UTF8.GetBytes(more)); break;
             case "request":
                 if (more.Length > 0) SteamHost.AskToJoin(friend, more); else SteamHost.AskToJoinLobby(friend, lobby);
