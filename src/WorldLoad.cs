@@ -73,7 +73,10 @@ namespace SteamFriendsTab
             {
                 info.Active = true;
                 info.World = ZNet.instance != null ? ZNet.instance.GetWorldName()
-                    : menu != null ? Traverse.Create(menu).Field("m_world").Field("m_name").GetValue<string>() : own.World;
+                    : menu == null ? own.World
+                    // A queued join's world is known only once ZNet has its name.
+                    : Traverse.Create(menu).Field("m_queuedJoinServer").GetValue<ServerJoinData>().IsValid ? null
+                    : Traverse.Create(menu).Field("m_world").Field("m_name").GetValue<string>();
                 var zones = ZoneSystem.instance;
                 if (ZNet.instance == null) info.Phase = Phase.Loading;
                 else if (zones != null && zones.m_locationProgress < 1f)
@@ -90,7 +93,8 @@ namespace SteamFriendsTab
             if (now == line) return;
             line = now;
             Plugin.Debug("world start: " + (line ?? "over"));
-            if (Party.Real && Party.IsHost) Party.HostStarting(line ?? "");
+            // Only an active line: Party.HostTick clears it once the way in is written.
+            if (Party.Real && Party.IsHost && line != null) Party.HostStarting(line);
             SteamFriendsTab.Presence.Changed();
         }
 

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using HarmonyLib;
 using SteamFriendsTab;
 using Steamworks;
@@ -77,7 +78,8 @@ public class WorldLoadTests
         try
         {
             Party.Create();
-            Frame.Run(3);
+            // Over 5 s on the menu: the party looks for the way in as the player stands in the world.
+            Frame.Run(101);
             Traverse.Create(FejdStartup.instance).Field("m_world").SetValue(new World("Ash|Vale"));
             FejdStartup.instance.OnCharacterStart();
             FejdStartup.instance.OnWorldStart();
@@ -87,9 +89,34 @@ public class WorldLoadTests
             Assert.Equal("Ash|Vale", published.World);
             Assert.Equal(WorldLoad.Phase.Generating, published.Phase);
             Assert.StartsWith("generating|", SteamMatchmaking.GetLobbyData(Party.Lobby, "sf_loading"));
-            Frame.Run(40);
+            for (int i = 0; i < 40 && Player.m_localPlayer == null; i++) Frame.Run(1);
+            // Steam is slow to make the server's lobby: it comes after the player stands in the
+            // world, and the party keeps the load line until the way in is written.
+            SteamManager.instance.enabled = false;
+            Frame.Run(10);
+            Assert.Equal(WorldLoad.Phase.Opening, WorldLoad.Parse(SteamHost.Me.Presence["steamfriends_loading"]).Phase);
+            Assert.StartsWith("opening|", SteamMatchmaking.GetLobbyData(Party.Lobby, "sf_loading"));
+            SteamManager.instance.enabled = true;
+            for (int i = 0; i < 200 && SteamMatchmaking.GetLobbyData(Party.Lobby, "sf_loading") != ""; i++) Frame.Run(1);
+            Assert.NotEqual("", SteamMatchmaking.GetLobbyData(Party.Lobby, "sf_connect"));
+            Frame.Run(2);
             Assert.False(WorldLoad.Active);
             Assert.False(SteamHost.Me.Presence.ContainsKey("steamfriends_loading"));
+        }
+        finally { SteamManager.instance.enabled = true; Plugin.ShareWorld.Value = false; Host.ToMenu(); }
+    }
+
+    [Fact]
+    public void AJoinPublishesNoWorldNameUntilTheServersOwn()
+    {
+        Host.ToMenu();
+        Plugin.ShareWorld.Value = true;
+        try
+        {
+            Host.Do("steam Astrid request");
+            var log = Host.Capture(() => { FejdStartup.instance.OnCharacterStart(); Frame.Run(20); });
+            var lines = Regex.Matches(log, "steamfriends_loading = (.*)").Select(m => m.Groups[1].Value);
+            Assert.Equal(new[] { "loading|0|", "loading|0|Midgard server", "" }, lines);
         }
         finally { Plugin.ShareWorld.Value = false; Host.ToMenu(); }
     }
