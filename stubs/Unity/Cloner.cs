@@ -1,6 +1,6 @@
 // Stand-in for what Unity's Instantiate does (UnityEngine): the whole hierarchy is copied, and every
-// field of a copied component that points into the original hierarchy points at its copy; a
-// UnityEvent keeps its persistent calls only.
+// field of a copied component that points into the original hierarchy points at its copy; its lists
+// and dictionaries are copies of their own; a UnityEvent keeps its persistent calls only.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -80,10 +80,16 @@ namespace UnityEngine
                 for (int i = 0; i < copy.Length; i++) copy.SetValue(Map(copy.GetValue(i), map), i);
                 return copy;
             }
-            if (value is IList list && value.GetType().IsGenericType && typeof(Object).IsAssignableFrom(value.GetType().GetGenericArguments()[0]))
+            if (value is IList list && value.GetType().IsGenericType)
             {
                 var copy = (IList)Activator.CreateInstance(value.GetType());
                 foreach (var item in list) copy.Add(Map(item, map));
+                return copy;
+            }
+            if (value is IDictionary dictionary && value.GetType().IsGenericType)
+            {
+                var copy = (IDictionary)Activator.CreateInstance(value.GetType());
+                foreach (DictionaryEntry entry in dictionary) copy[Map(entry.Key, map)] = Map(entry.Value, map);
                 return copy;
             }
             return value;
