@@ -44,9 +44,9 @@ internal sealed class CharacterMenu : MonoBehaviour
         AccessTools.FieldRefAccess<FejdStartup, List<PlayerProfile>>("m_profiles");
     private static readonly AccessTools.FieldRef<FejdStartup, int> indexOf =
         AccessTools.FieldRefAccess<FejdStartup, int>("m_profileIndex");
-    private static readonly AccessTools.FieldRef<FejdStartup, ServerJoinData> queuedOf =
+    internal static readonly AccessTools.FieldRef<FejdStartup, ServerJoinData> queuedOf =
         AccessTools.FieldRefAccess<FejdStartup, ServerJoinData>("m_queuedJoinServer");
-    private static readonly AccessTools.FieldRef<FejdStartup, bool> startingOf =
+    internal static readonly AccessTools.FieldRef<FejdStartup, bool> startingOf =
         AccessTools.FieldRefAccess<FejdStartup, bool>("m_startingWorld");
 
     internal void Build(FejdStartup owner, RectTransform root)

@@ -21,9 +21,6 @@ namespace SteamFriendsTab
             internal int Percent;
         }
 
-        private static readonly AccessTools.FieldRef<FejdStartup, bool> startingOf =
-            AccessTools.FieldRefAccess<FejdStartup, bool>("m_startingWorld");
-
         // A start of this game's own world is under way: from the world screen's Start until the
         // player stands in the world (and an open server's lobby exists).
         private static bool started;
@@ -63,7 +60,7 @@ namespace SteamFriendsTab
         internal static void Tick()
         {
             var menu = FejdStartup.instance;
-            bool fromMenu = menu != null && startingOf(menu);
+            bool fromMenu = menu != null && CharacterMenu.startingOf(menu);
             if (fromMenu) started = true;
             // Back on the menu with the start no longer under way: cancelled.
             if (started && ZNet.instance == null && menu != null && !fromMenu) started = false;
@@ -75,7 +72,7 @@ namespace SteamFriendsTab
                 info.World = ZNet.instance != null ? ZNet.instance.GetWorldName()
                     : menu == null ? own.World
                     // A queued join's world is known only once ZNet has its name.
-                    : Traverse.Create(menu).Field("m_queuedJoinServer").GetValue<ServerJoinData>().IsValid ? null
+                    : CharacterMenu.queuedOf(menu).IsValid ? null
                     : Traverse.Create(menu).Field("m_world").Field("m_name").GetValue<string>();
                 var zones = ZoneSystem.instance;
                 if (ZNet.instance == null) info.Phase = Phase.Loading;
