@@ -105,7 +105,7 @@ public static class HostCommands
                 lines.Add("[" + Plain(label?.text ?? go.name) + "]" + (button.IsInteractable() ? "" : " (off)") + (string.IsNullOrEmpty(tip) ? "" : $" (tip: {Plain(tip)})"));
             }
             if (go.GetComponent<Valheim.UI.SessionPlayerListEntry>() is { GamerPic: Image pic } && pic.sprite != null) lines.Add("picture: " + pic.sprite.name);
-            if (go.GetComponent<Player>() != null && go.GetComponentInChildren<Animator>() is Animator anim && anim.bools.ContainsValue(true) | anim.triggers.Count > 0)
+            if (go.GetComponent<Player>() != null && go.GetComponentInChildren<Animator>() is Animator anim && (anim.bools.ContainsValue(true) || anim.triggers.Count > 0))
                 lines.Add($"animation of {Plain(go.GetComponentInChildren<TMP_Text>()?.text ?? go.name).Split('\n')[0]}: " + string.Join(", ", anim.bools.Where(b => b.Value).Select(b => b.Key).Concat(anim.triggers)));
             foreach (var text in go.GetComponents<TMP_Text>())
                 if (text.enabled && !used.Contains(text) && Plain(text.text).Length > 0) lines.Add(Plain(text.text).Replace("\n", "\n  "));
