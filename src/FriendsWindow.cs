@@ -394,6 +394,7 @@ namespace SteamFriendsTab
 
         target.pivot = target.anchorMax = target.anchorMin = new Vector2(1f, 0.5f);
         target.anchoredPosition = Vector2.zero;
+        target.sizeDelta = new Vector2(side, side);
 
         var textRect = label.rectTransform;
         textRect.anchorMin = Vector2.zero;
@@ -684,8 +685,7 @@ namespace SteamFriendsTab
     /// <summary>
     /// Text shown as it is, without rich text tags of its own.
     /// </summary>
-    static string Plain(string text) =>
-        "<noparse>" + text.Replace("</noparse>", "") + "</noparse>";
+    static string Plain(string text) => MenuUi.Plain(text);
 
     /// <summary>
     /// Shows invite and write only while they can be used, and join also when it can't, with the reason.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using BepInEx;
 using TMPro;
 using UnityEngine;
@@ -50,12 +51,15 @@ namespace SteamFriendsTab
         }
 
         /// <summary>
-        /// Any closing noparse tag inside the text is removed first, so the text cannot end the
-        /// wrapper early and have the rest read as rich-text tags.
+        /// Any closing noparse tag inside the text, in any letter case, is removed first, and again
+        /// until none is left (a removed one can join its neighbours into another), so the text
+        /// cannot end the wrapper early and have the rest read as rich-text tags.
         /// </summary>
         internal static string Plain(string text)
         {
-            return "<noparse>" + (text ?? "").Replace("</noparse>", "") + "</noparse>";
+            string s = text ?? "", was;
+            do { was = s; s = Regex.Replace(s, "</noparse>", "", RegexOptions.IgnoreCase); } while (s != was);
+            return "<noparse>" + s + "</noparse>";
         }
 
         // The label TMP inside one of the menu's buttons.

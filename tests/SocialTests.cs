@@ -50,6 +50,9 @@ public class SocialTests
             Assert.Contains("Astrid: hi\n  You: hello", screen);
             Assert.Equal((true, "hello"), astrid.Messages[^1]);
             Assert.False(FriendChat.Unread.ContainsKey(astrid.Id.m_SteamID));
+            // A closing tag made whole by the removal, or in capitals, stays plain text.
+            Host.Do("steam Astrid message a</No</noparse>parse><b>b c</NOPARSE><i>d");
+            Assert.Contains("Astrid: a<b>b c<i>d", Host.Screen());
         }
         finally { restore(); }
     }

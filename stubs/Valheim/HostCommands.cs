@@ -70,7 +70,7 @@ public static class HostCommands
 
     static string Plain(string text)
     {
-        text = Regex.Replace(text ?? "", "<noparse>(.*?)</noparse>", m => m.Groups[1].Value.Replace("<", "\u2039"), RegexOptions.Singleline);
+        text = Regex.Replace(text ?? "", "<noparse>(.*?)</noparse>", m => m.Groups[1].Value.Replace("<", "\u2039"), RegexOptions.Singleline | RegexOptions.IgnoreCase);
         return Regex.Replace(text, "<[^>]*>", "").Replace("\u2039", "<").Trim();
     }
 
