@@ -331,7 +331,7 @@ internal sealed class PartyPanel : MonoBehaviour {
     // Without a popup available the host starts at once without being asked.
     if (missing.Count > 0 && UnifiedPopup.IsAvailable())
       UnifiedPopup.Push(new YesNoPopup(Texts.Get(S.PartyTitle),
-        string.Format(Texts.Get(S.PartyStartAnyway), string.Join(", ", missing)),
+        string.Format(Texts.Get(S.PartyStartAnyway), string.Join(", ", missing.Select(MenuUi.Plain))),
         () => { UnifiedPopup.Pop(); Party.HostChooseWorld(); }, UnifiedPopup.Pop, false, false));
     else
       Party.HostChooseWorld();
