@@ -123,7 +123,7 @@ static class SettingsPage
         {
             var tab = __instance.transform;
             var existing = tab.Find(PageName);
-            if (existing != null) Close(tab, existing.gameObject);     // the window was rebuilt: its settings may have changed since
+            if (existing != null) { Close(tab, existing.gameObject); UnityEngine.Object.DestroyImmediate(existing.gameObject); }     // the window was rebuilt: its settings may have changed since, so the next click builds the page anew
 
             var template = radialOf(__instance);
             var row = runOf(__instance);
