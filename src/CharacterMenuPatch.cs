@@ -12,15 +12,15 @@ namespace SteamFriendsTab
             Build(__instance);
         }
 
-        internal static void Build(FejdStartup __instance)
+        internal static void Build(FejdStartup menu)
         {
             // A failure here only logs a warning and leaves the start screen running without the
             // panel.
             try
             {
                 GameObject root = new GameObject("SteamFriends characters", typeof(RectTransform));
-                root.transform.SetParent(__instance.m_characterSelectScreen.transform, false);
-                root.AddComponent<CharacterMenu>().Build(__instance, (RectTransform)root.transform);
+                root.transform.SetParent(menu.m_characterSelectScreen.transform, false);
+                root.AddComponent<CharacterMenu>().Build(menu, (RectTransform)root.transform);
             }
             catch(Exception e)
             {

@@ -212,10 +212,10 @@ internal static class Demo
   private static Party.Member Stand(int i, bool host)
   {
     CSteamID id = ids[i];
-    emotes.TryGetValue(id.m_SteamID, out string played);
+    emotes.TryGetValue(id.m_SteamID, out string emote);
     return new Party.Member
     {
-      Id = id, Name = Plugin.NameOf(id), Host = host, Look = "demo:" + i, Emote = played,
+      Id = id, Name = Plugin.NameOf(id), Host = host, Look = "demo:" + i, Emote = emote,
       Ready = !host && (allReady || i < ids.Count - 1)
     };
   }

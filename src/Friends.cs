@@ -199,11 +199,11 @@ namespace SteamFriendsTab
             if (!byId.TryGetValue(data.m_ulSteamID, out var f)) return;
             // Both values are captured before Read overwrites the friend, so Social.FriendChanged
             // can compare the previous state with the new one.
-            bool wasOffline = !f.Offline, wasShown = f.InValheim;
+            bool wasOnline = !f.Offline, wasInValheim = f.InValheim;
             Read(f);
             Changed.Add(data.m_ulSteamID);
             Revision++;
-            Social.FriendChanged(f, wasOffline, wasShown);
+            Social.FriendChanged(f, wasOnline, wasInValheim);
             WorldWait.Check(f);
         }
 

@@ -31,20 +31,20 @@ internal static class MenuPatch
     /// This is also called by MenuLanguage. The object names here must match its Windows list, or
     /// rebuilt windows would pile up.
     /// </summary>
-    internal static void Build(FejdStartup __instance)
+    internal static void Build(FejdStartup menu)
     {
         try
         {
-            Transform parent = __instance.m_characterSelectScreen.transform;
+            Transform parent = menu.m_characterSelectScreen.transform;
             GameObject party = new("SteamFriends party", typeof(RectTransform));
             party.transform.SetParent(parent, false);
-            party.AddComponent<PartyPanel>().Build(__instance, (RectTransform)party.transform);
+            party.AddComponent<PartyPanel>().Build(menu, (RectTransform)party.transform);
             GameObject picker = new("SteamFriends friend picker", typeof(RectTransform));
             picker.transform.SetParent(parent, false);
-            picker.AddComponent<FriendPicker>().Build(__instance, (RectTransform)picker.transform);
+            picker.AddComponent<FriendPicker>().Build(menu, (RectTransform)picker.transform);
             GameObject chat = new("SteamFriends party chat", typeof(RectTransform));
             chat.transform.SetParent(parent, false);
-            chat.AddComponent<PartyChatWindow>().Build(__instance, (RectTransform)chat.transform);
+            chat.AddComponent<PartyChatWindow>().Build(menu, (RectTransform)chat.transform);
         }
         catch (System.Exception ex)
         {
