@@ -56,21 +56,21 @@ internal sealed class CharacterMenu : MonoBehaviour
         root.anchorMax = Vector2.one;
         root.offsetMin = root.offsetMax = Vector2.zero;
 
-        GameObject o = new("window", typeof(RectTransform));
-        o.transform.SetParent(root, false);
-        panel = o.transform as RectTransform;
+        GameObject windowGo = new("window", typeof(RectTransform));
+        windowGo.transform.SetParent(root, false);
+        panel = windowGo.transform as RectTransform;
         panel.anchorMin = panel.anchorMax = panel.pivot = new Vector2(1f, 1f);
         panel.anchoredPosition = new Vector2(-40f, -40f);
         panel.sizeDelta = new Vector2(300f, 200f);
-        background = MenuUi.Skin(menu, o);
+        background = MenuUi.Skin(menu, windowGo);
 
-        var layout = o.AddComponent<VerticalLayoutGroup>();
+        var layout = windowGo.AddComponent<VerticalLayoutGroup>();
         layout.padding = new RectOffset(10, 10, 10, 10);
         layout.spacing = 6f;
         layout.childControlWidth = layout.childControlHeight = true;
         layout.childForceExpandWidth = true;
         layout.childForceExpandHeight = false;
-        o.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
+        windowGo.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
 
         MenuUi.Text(menu, panel, Texts.Get(S.Characters), 22f, MenuUi.Orange,
             TextAlignmentOptions.Center, 30f);
@@ -102,7 +102,7 @@ internal sealed class CharacterMenu : MonoBehaviour
             () => menu.OnManageSaves(1), 36f);
         UiLook.Created(panel);
         // The panel is built hidden. LateUpdate shows it when Wanted allows.
-        o.SetActive(false);
+        windowGo.SetActive(false);
     }
 
     private int Rows()
@@ -323,18 +323,18 @@ internal sealed class CharacterMenu : MonoBehaviour
                 Sprite icon = SourceIcon(profile.m_fileSource);
                 if (icon != null)
                 {
-                    GameObject io = new("source", typeof(RectTransform));
-                    io.transform.SetParent(row.transform, false);
-                    Image image = io.AddComponent<Image>();
+                    GameObject sourceGo = new("source", typeof(RectTransform));
+                    sourceGo.transform.SetParent(row.transform, false);
+                    Image image = sourceGo.AddComponent<Image>();
                     image.sprite = icon;
                     image.preserveAspect = true;
                     image.raycastTarget = false;
-                    LayoutElement ielement = io.AddComponent<LayoutElement>();
+                    LayoutElement ielement = sourceGo.AddComponent<LayoutElement>();
                     ielement.ignoreLayout = true;
-                    RectTransform ir = (RectTransform)io.transform;
-                    ir.pivot = ir.anchorMin = ir.anchorMax = new Vector2(1f, 0.5f);
-                    ir.anchoredPosition = new Vector2(-42f, 0f);
-                    ir.sizeDelta = new Vector2(22f, 22f);
+                    RectTransform sourceRect = (RectTransform)sourceGo.transform;
+                    sourceRect.pivot = sourceRect.anchorMin = sourceRect.anchorMax = new Vector2(1f, 0.5f);
+                    sourceRect.anchoredPosition = new Vector2(-42f, 0f);
+                    sourceRect.sizeDelta = new Vector2(22f, 22f);
                     // The icon spans -64 to -42 from the right, so the label ends before it.
                     label.offsetMax = new Vector2(-68f, -2f);
                 }
@@ -345,14 +345,14 @@ internal sealed class CharacterMenu : MonoBehaviour
                     tip.m_text = string.Format(Texts.Get(S.CharacterBusy), busy);
                 }
             }
-            GameObject po = new("portrait", typeof(RectTransform));
-            po.transform.SetParent(row.transform, false);
-            Image portrait = po.AddComponent<Image>();
+            GameObject portraitGo = new("portrait", typeof(RectTransform));
+            portraitGo.transform.SetParent(row.transform, false);
+            Image portrait = portraitGo.AddComponent<Image>();
             portrait.preserveAspect = true;
             portrait.raycastTarget = false;
-            LayoutElement layout = po.AddComponent<LayoutElement>();
+            LayoutElement layout = portraitGo.AddComponent<LayoutElement>();
             layout.ignoreLayout = true;
-            RectTransform r = (RectTransform)po.transform;
+            RectTransform r = (RectTransform)portraitGo.transform;
             r.pivot = r.anchorMin = r.anchorMax = new Vector2(0f, 0.5f);
             r.anchoredPosition = new Vector2(6f, 0f);
             r.sizeDelta = new Vector2(66f, 84f);

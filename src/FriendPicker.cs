@@ -171,9 +171,9 @@ internal sealed class FriendPicker : MonoBehaviour
     var avatar = avatarGo.AddComponent<Image>();
     avatar.preserveAspect = true;
     avatar.raycastTarget = false;
-    LayoutElement box2 = avatarGo.AddComponent<LayoutElement>();
-    box2.preferredWidth = box2.minWidth = 46f;
-    box2.preferredHeight = box2.minHeight = 46f;
+    LayoutElement avatarBox = avatarGo.AddComponent<LayoutElement>();
+    avatarBox.preferredWidth = avatarBox.minWidth = 46f;
+    avatarBox.preferredHeight = avatarBox.minHeight = 46f;
 
     TMP_Text label = MenuUi.Text(menu, (RectTransform) go.transform, "", 18f, MenuUi.Beige,
       TextAlignmentOptions.MidlineLeft, 48f);

@@ -158,8 +158,8 @@ namespace SteamFriendsTab
         if (!layout) ShrinkTop((RectTransform)barCopy.transform, SearchHeight + Gap);
       }
 
-      var list0Rect = (RectTransform)friendsScroll.transform;
-      var areaRect = LocalRect(list0Rect, parent);
+      var friendsRect = (RectTransform)friendsScroll.transform;
+      var areaRect = LocalRect(friendsRect, parent);
       // In a layout group this row takes the friends list's index and so sits just above it.
       var searchRow = layout ? LayoutRow(parent, "SteamFriends search", SearchHeight,
                                          friendsScroll.transform.GetSiblingIndex())
@@ -167,7 +167,7 @@ namespace SteamFriendsTab
                 new Vector2(areaRect.width, SearchHeight));
       // The list is lowered only after areaRect was measured. The search strip takes the list's
       // old top 42 units and the list now starts 50 below it.
-      if (!layout) ShrinkTop(list0Rect, SearchHeight + Gap);
+      if (!layout) ShrinkTop(friendsRect, SearchHeight + Gap);
       friendsPage.Add(searchRow.gameObject);
       Plugin.Debug($"friends tab: built into {(layout ? "the window's layout group" : "strips over the list")}, " +
                    $"list {areaRect}");
@@ -177,7 +177,7 @@ namespace SteamFriendsTab
       Toggle templateTick = SettingsToggle();
       if (templateTick != null)
       {
-        var listRectTick = LocalRect(list0Rect, parent);
+        var listRectTick = LocalRect(friendsRect, parent);
 
         // Inserted at the list's index again, which puts this strip after the search row and right
         // above the list.
@@ -188,7 +188,7 @@ namespace SteamFriendsTab
                   new Vector2(listRectTick.width, ShareHeight));
         if (!layout)
         {
-          ShrinkTop(list0Rect, ShareHeight + Gap);
+          ShrinkTop(friendsRect, ShareHeight + Gap);
           if (friendsBar != null)
             ShrinkTop(friendsBar, ShareHeight + Gap);
         }
@@ -335,14 +335,14 @@ namespace SteamFriendsTab
       }
 
       search.onValueChanged.AddListener(_ => Filter());
-      var r2 = (RectTransform)field.transform;
-      r2.anchorMin = Vector2.zero;
-      r2.anchorMax = Vector2.one;
-      r2.pivot = new Vector2(0f, 0.5f);
+      var fieldRect = (RectTransform)field.transform;
+      fieldRect.anchorMin = Vector2.zero;
+      fieldRect.anchorMax = Vector2.one;
+      fieldRect.pivot = new Vector2(0f, 0.5f);
       // Left of the overlay button when there is one.
-      r2.offsetMin = Vector2.zero;
+      fieldRect.offsetMin = Vector2.zero;
       // With the overlay button, the field ends 300 + 8 = 308 units before the row's right edge.
-      r2.offsetMax = new Vector2(overlayWidth > 0f ? -(overlayWidth + Gap) : 0f, 0f);
+      fieldRect.offsetMax = new Vector2(overlayWidth > 0f ? -(overlayWidth + Gap) : 0f, 0f);
     }
 
     static Toggle SettingsToggle()
@@ -498,9 +498,9 @@ namespace SteamFriendsTab
       join.gameObject.AddComponent<UITooltip>().m_tooltipPrefab = TooltipPrefab();
 
       var invite = CloneButton(back, actions.transform, "invite", Texts.Get(S.Invite));
-      var size = invite.gameObject.AddComponent<LayoutElement>();
-      size.preferredWidth = ButtonMax;
-      size.preferredHeight = SearchHeight;
+      var inviteSize = invite.gameObject.AddComponent<LayoutElement>();
+      inviteSize.preferredWidth = ButtonMax;
+      inviteSize.preferredHeight = SearchHeight;
       invite.gameObject.AddComponent<UITooltip>().m_tooltipPrefab = TooltipPrefab();
 
       var write = CloneButton(back, actions.transform, "write", Texts.Get(S.Write));

@@ -415,9 +415,9 @@ namespace SteamFriendsTab
             var back = frame.AddComponent<Image>();
             back.color = new Color(0.05f, 0.04f, 0.03f, 0.95f);
             back.raycastTarget = false;
-            var ring2 = frame.AddComponent<Outline>();
-            ring2.effectColor = new Color(0.38f, 0.28f, 0.15f, 1f);
-            ring2.effectDistance = new Vector2(1.5f, -1.5f);
+            var frameRing = frame.AddComponent<Outline>();
+            frameRing.effectColor = new Color(0.38f, 0.28f, 0.15f, 1f);
+            frameRing.effectDistance = new Vector2(1.5f, -1.5f);
             var box = (RectTransform)frame.transform;
             box.pivot = new Vector2(0f, 0.5f); box.anchorMin = box.anchorMax = new Vector2(0f, 0.5f);
             box.anchoredPosition = new Vector2(4f, 0f);
@@ -470,9 +470,9 @@ namespace SteamFriendsTab
             // (name, status, bars).
             var split = new GameObject("divider", typeof(RectTransform));
             split.transform.SetParent(r, false);
-            var divider2 = split.AddComponent<Image>();
-            divider2.color = new Color(0.5f, 0.37f, 0.18f, 0.45f);
-            divider2.raycastTarget = false;
+            var splitLine = split.AddComponent<Image>();
+            splitLine.color = new Color(0.5f, 0.37f, 0.18f, 0.45f);
+            splitLine.raycastTarget = false;
             var gap = (RectTransform)split.transform;
             gap.anchorMin = new Vector2(1f, 0f); gap.anchorMax = new Vector2(1f, 1f);
             gap.pivot = new Vector2(0.5f, 0.5f);
