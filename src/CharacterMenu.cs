@@ -329,8 +329,7 @@ internal sealed class CharacterMenu : MonoBehaviour
                     image.sprite = icon;
                     image.preserveAspect = true;
                     image.raycastTarget = false;
-                    LayoutElement ielement = sourceGo.AddComponent<LayoutElement>();
-                    ielement.ignoreLayout = true;
+                    sourceGo.AddComponent<LayoutElement>().ignoreLayout = true;
                     RectTransform sourceRect = (RectTransform)sourceGo.transform;
                     sourceRect.pivot = sourceRect.anchorMin = sourceRect.anchorMax = new Vector2(1f, 0.5f);
                     sourceRect.anchoredPosition = new Vector2(-42f, 0f);
@@ -350,8 +349,7 @@ internal sealed class CharacterMenu : MonoBehaviour
             Image portrait = portraitGo.AddComponent<Image>();
             portrait.preserveAspect = true;
             portrait.raycastTarget = false;
-            LayoutElement layout = portraitGo.AddComponent<LayoutElement>();
-            layout.ignoreLayout = true;
+            portraitGo.AddComponent<LayoutElement>().ignoreLayout = true;
             RectTransform r = (RectTransform)portraitGo.transform;
             r.pivot = r.anchorMin = r.anchorMax = new Vector2(0f, 0.5f);
             r.anchoredPosition = new Vector2(6f, 0f);

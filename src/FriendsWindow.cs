@@ -155,7 +155,7 @@ namespace SteamFriendsTab
         friendsScroll.verticalScrollbar = barCopy.GetComponent<Scrollbar>();
         friendsPage.Add(barCopy);
         friendsBar = (RectTransform)barCopy.transform;
-        if (!layout) ShrinkTop((RectTransform)barCopy.transform, SearchHeight + Gap);
+        if (!layout) ShrinkTop(friendsBar, SearchHeight + Gap);
       }
 
       var friendsRect = (RectTransform)friendsScroll.transform;

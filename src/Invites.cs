@@ -107,8 +107,7 @@ internal static class Invites
     {
         id = 0;
         if (!user.IsValid) return false;
-        var platform = user.m_platform;
-        if (platform.ToString() != "Steam") return false;   //  not a crossplay player from another platform
+        if (user.m_platform.ToString() != "Steam") return false;   //  not a crossplay player from another platform
         // Zero is never accepted as an id.
         return user.TryParseAsUInt64(out id) && id != 0;
     }

@@ -140,13 +140,12 @@ static class SettingsPage
                 // delete button, PlaceNext falls back to the radial button's width.
                 button.gameObject.AddComponent<PlaceNext>().Set(template.transform, delete != null ? delete.transform : null);
             }
-            var game = __instance;
             button.onClick.AddListener(() =>
             {
                 var page = tab.Find(PageName)?.gameObject;
                 // The page is built on first click, not in Initialize. The canvas is laid out
                 // first so the positions copied from the game's controls are final.
-                if (page == null) { Canvas.ForceUpdateCanvases(); page = Build(game, template, row); }
+                if (page == null) { Canvas.ForceUpdateCanvases(); page = Build(__instance, template, row); }
                 Open(tab, page);
             });
         }
@@ -157,7 +156,7 @@ static class SettingsPage
     static GameObject Build(Valheim.SettingsGui.GameplaySettings gameplay, UnityEngine.UI.Button template, UnityEngine.UI.Toggle row)
     {
         var tab = gameplay.transform;
-        var page = new GameObject(PageName, typeof(UnityEngine.RectTransform)) { };
+        var page = new GameObject(PageName, typeof(UnityEngine.RectTransform));
         page.transform.SetParent(tab, false);
         var rect = (UnityEngine.RectTransform)page.transform;
         rect.anchorMin = UnityEngine.Vector2.zero; rect.anchorMax = UnityEngine.Vector2.one; rect.offsetMin = rect.offsetMax = UnityEngine.Vector2.zero;
