@@ -458,7 +458,7 @@ internal sealed class CharacterMenu : MonoBehaviour
     {
         for (int i = 0; i < entries.Count; i++)
             if (entries[i].text != null)
-                entries[i].text.color = i == index ? new Color(1f, 0.75f, 0.3f) : new Color(0.95f, 0.86f, 0.65f);
+                entries[i].text.color = i == index ? new Color(1f, 0.75f, 0.3f) : MenuUi.Beige;
     }
 
     private Sprite SourceIcon(FileHelpers.FileSource source)

@@ -228,7 +228,7 @@ internal static class Demo
     f.State = EPersonaState.k_EPersonaStateOnline;
     f.InValheim = true;
     f.InOtherGame = false;
-    f.AppId = 892970;
+    f.AppId = Friends.ValheimAppId;
     f.Lobby = CSteamID.Nil;
     f.LobbyName = f.LobbyVersion = null;
     f.LobbyPassword = false;

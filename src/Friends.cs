@@ -128,9 +128,9 @@ namespace SteamFriendsTab
                 // The report arrives piecewise and a friend who set none has nothing to
                 // report: requested once.
                 if (presenceRequested.Add(f.Id.m_SteamID)) SteamFriends.RequestFriendRichPresence(f.Id);
-                f.WorldShared = Shared(f, "steamfriends_world");
-                f.ServerShared = Shared(f, "steamfriends_server");
-                f.ConnectShared = Shared(f, "connect");
+                f.WorldShared = Shared(f, Presence.WorldKey);
+                f.ServerShared = Shared(f, Presence.ServerKey);
+                f.ConnectShared = Shared(f, Presence.ConnectKey);
                 f.Loading = WorldLoad.Parse(SteamFriends.GetFriendRichPresence(f.Id, "steamfriends_loading"));
             }
             Demo.Dress(f);

@@ -121,9 +121,9 @@ namespace SteamFriendsTab
       // The extra strips go inside the layout group as layout children, or over the window as
       // rectangles in its local coordinates.
       var before = LocalRect(listRect, parent);
-      // 23 is half the tab height, so the strip's top meets the list's old top edge.
+      // Centred half the tab height below the list's old top edge, so the strip's top meets it.
       var tabsRow = layout ? LayoutRow(parent, "SteamFriends tabs", TabHeight, scroll.transform.GetSiblingIndex())
-          : Box("SteamFriends tabs", parent, new Vector2(before.center.x, before.yMax - 23f),
+          : Box("SteamFriends tabs", parent, new Vector2(before.center.x, before.yMax - TabHeight / 2f),
                 new Vector2(before.width, TabHeight));
       if (!layout)
       {
@@ -481,9 +481,8 @@ namespace SteamFriendsTab
       actions.AddComponent<LayoutElement>().ignoreLayout = true;
       var actionsRect = (RectTransform)actions.transform;
       actionsRect.pivot = actionsRect.anchorMin = actionsRect.anchorMax = new Vector2(1f, 0.5f);
-      // 16 equals ActionsRight, which FitRow uses. The 500 width is only a start; FitRow sets the
-      // real one.
-      actionsRect.anchoredPosition = new Vector2(-16f, 0f);
+      // FitRow keeps the same ActionsRight. The 500 width is only a start; FitRow sets the real one.
+      actionsRect.anchoredPosition = new Vector2(-ActionsRight, 0f);
       actionsRect.sizeDelta = new Vector2(500f, SearchHeight);
       var spacing = actions.AddComponent<HorizontalLayoutGroup>();
       spacing.childAlignment = TextAnchor.MiddleRight;
@@ -505,7 +504,7 @@ namespace SteamFriendsTab
 
       var write = CloneButton(back, actions.transform, "write", Texts.Get(S.Write));
       var writeSize = write.gameObject.AddComponent<LayoutElement>();
-      writeSize.preferredWidth = 150f;
+      writeSize.preferredWidth = ButtonMax;
       writeSize.preferredHeight = SearchHeight;
       write.gameObject.SetActive(Plugin.InGameChat.Value);
 
@@ -979,7 +978,7 @@ namespace SteamFriendsTab
 
       chatLines = Text(pane.transform, "SteamFriends chat lines", empty, 19f);
       chatLines.alignment = TextAlignmentOptions.BottomLeft;
-      chatLines.color = new Color(0.95f, 0.86f, 0.65f);
+      chatLines.color = MenuUi.Beige;
       chatLines.textWrappingMode = TextWrappingModes.Normal;
       chatLines.overflowMode = TextOverflowModes.Truncate;
       chatLines.gameObject.AddComponent<LayoutElement>().flexibleHeight = 1f;

@@ -40,7 +40,7 @@ internal static class InviteNotice
             // A party invite is recognised by the lobby's own flag, or by the sender's rich
             // presence naming this exact lobby id.
             var party = SteamMatchmaking.GetLobbyData(lobby, "sf_party") == "1"
-                || SteamFriends.GetFriendRichPresence(from, "steamfriends_party") == lobby.m_SteamID.ToString();
+                || SteamFriends.GetFriendRichPresence(from, Presence.PartyKey) == lobby.m_SteamID.ToString();
             // Game lobbies need their data fetched so Show can read the name. Until it arrives the
             // name is empty and the unnamed text is used.
             if (!party) SteamMatchmaking.RequestLobbyData(lobby);

@@ -141,7 +141,7 @@ namespace SteamFriendsTab
             }
             Lobby = new CSteamID(data.m_ulSteamIDLobby);
             SteamMatchmaking.SetLobbyData(Lobby, "sf_party", "1");
-            SteamMatchmaking.SetLobbyData(Lobby, "sf_version", "0.12.1");
+            SteamMatchmaking.SetLobbyData(Lobby, "sf_version", Plugin.Version);
             // sf_team is written before Entered, which clears `seenTeam`. Refresh then reads it
             // back from the lobby.
             WriteTeam();
@@ -644,7 +644,7 @@ namespace SteamFriendsTab
                 // The rich presence check catches party lobbies whose "sf_party" does not read as
                 // "1" here. Either sign routes the invite to Join.
                 bool mine = SteamMatchmaking.GetLobbyData(data.m_steamIDLobby, "sf_party") == "1" ||
-                    SteamFriends.GetFriendRichPresence(data.m_steamIDFriend, "steamfriends_party") == data.m_steamIDLobby.m_SteamID.ToString();
+                    SteamFriends.GetFriendRichPresence(data.m_steamIDFriend, Presence.PartyKey) == data.m_steamIDLobby.m_SteamID.ToString();
                 if (!mine) { return true; }
                 Join(data.m_steamIDLobby.m_SteamID);
                 return false;
