@@ -15,8 +15,8 @@ namespace SteamFriendsTab
         internal static readonly Color Beige = new Color(0.95f, 0.86f, 0.65f);
         internal static readonly Color Green = new Color(0.56f, 0.82f, 0.31f);
 
-        internal static readonly System.Collections.Generic.HashSet<TMP_InputField> Fields =
-            new System.Collections.Generic.HashSet<TMP_InputField>();
+        internal static readonly HashSet<TMP_InputField> Fields =
+            new HashSet<TMP_InputField>();
 
         private static float typedAt = -1f;
 
