@@ -71,8 +71,7 @@ internal static class Invites
 
             // The game's own lobby is read from its private field. It stays invalid until the
             // lobby has been created.
-            lobby = ZSteamMatchmaking.instance != null
-                ? Traverse.Create(ZSteamMatchmaking.instance).Field("m_myLobby").GetValue<CSteamID>() : CSteamID.Nil;
+            lobby = OwnLobby();
             if (lobby.IsValid()) route = Route.OwnLobby;
             else Why = Texts.Get(S.LobbyPending);
             return;
@@ -102,6 +101,9 @@ internal static class Invites
 
         Why = Texts.Get(S.HostNotFriend);
     }
+
+    internal static CSteamID OwnLobby() => ZSteamMatchmaking.instance != null
+        ? Traverse.Create(ZSteamMatchmaking.instance).Field("m_myLobby").GetValue<CSteamID>() : CSteamID.Nil;
 
     private static bool SteamOf(PlatformUserID user, out ulong id)
     {

@@ -1,6 +1,5 @@
 using System;
 using HarmonyLib;
-using Steamworks;
 using UnityEngine;
 
 namespace SteamFriendsTab
@@ -82,7 +81,7 @@ namespace SteamFriendsTab
                     info.Percent = Mathf.Clamp((int)(zones.m_locationProgress * 100f), 0, 99);
                 }
                 else if (Player.m_localPlayer == null) info.Phase = Phase.Loading;
-                else if (ZNet.instance.IsServer() && ZNet.IsOpenServer() && !OwnLobby().IsValid()) info.Phase = Phase.Opening;
+                else if (ZNet.instance.IsServer() && ZNet.IsOpenServer() && !Invites.OwnLobby().IsValid()) info.Phase = Phase.Opening;
                 else { started = false; info = default; }
             }
             own = info;
@@ -94,8 +93,5 @@ namespace SteamFriendsTab
             if (Party.Real && Party.IsHost && line != null) Party.HostStarting(line);
             SteamFriendsTab.Presence.Changed();
         }
-
-        private static CSteamID OwnLobby() => ZSteamMatchmaking.instance != null
-            ? Traverse.Create(ZSteamMatchmaking.instance).Field("m_myLobby").GetValue<CSteamID>() : CSteamID.Nil;
     }
 }
