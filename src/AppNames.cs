@@ -35,7 +35,7 @@ namespace SteamFriendsTab
             string name;
             if(names.TryGetValue(app, out name))
                 return string.IsNullOrEmpty(name) ? null : name;
-            if(Plugin.GameNames.Value && asked.Add(app))
+            if(asked.Add(app))
                 queue.Enqueue(app);
             return null;
         }
